@@ -4,7 +4,6 @@ using MimeKit;
 using Quantum.Framework.ImportExport.Abstractions.Export;
 using Quantum.Framework.ImportExport.Abstractions.Interfaces;
 using Quantum.Framework.ImportExport.DTO.Enums;
-using Quantum.Framework.ImportExport.DTO.Models;
 using Quantum.Framework.WebApp.FileEx;
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,6 @@
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
-using Quantum.Framework.ImportExport.Helper;
 
 namespace Quantum.Framework.ImportExport.Abstractions
 {

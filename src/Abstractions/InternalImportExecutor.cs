@@ -112,7 +112,7 @@ namespace Quantum.Framework.ImportExport.Abstractions
             finally
             {
                 // Runs on every exit path, including after SetError.
-                _importTask.Dispose();
+                ((IDisposable)_importTask).Dispose();
                 stm.Dispose();
             }
         }
