@@ -184,11 +184,8 @@ namespace Aspose.Cells
     /// <summary>The row a LightCellsDataProvider is about to fill.</summary>
     public class Row
     {
-        internal Row(int index)
+        internal Row()
         {
-            Index = index;
         }
-
-        public int Index { get; }
     }
 }

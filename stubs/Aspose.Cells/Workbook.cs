@@ -131,7 +131,7 @@ namespace Aspose.Cells
             {
                 for (int row; (row = provider.NextRow()) != -1;)
                 {
-                    provider.StartRow(new Row(row));
+                    provider.StartRow(new Row());
                     for (int column; (column = provider.NextCell()) != -1;)
                     {
                         var cell = new Cell(row, column, null);
