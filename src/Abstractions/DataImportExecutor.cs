@@ -47,8 +47,9 @@ namespace Quantum.Framework.ImportExport.Abstractions
             var config = await GetConfigByExcel(tempFileInfo.TempFilePath);
 
             // The caller gets only taskId and never this Task. An exception rethrown inside it
-            // does not reach the request; progress is read through ImportTask instead.
-            Task task = new Task(async () =>
+            // stays on the inner task and reaches neither the request nor the process; progress
+            // is read through ImportTask instead.
+            Task task = new Task<Task>(async () =>
             {
                 IWorkContextScope scope = null;
                 try

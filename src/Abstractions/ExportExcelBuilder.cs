@@ -33,8 +33,10 @@ namespace Quantum.Framework.ImportExport.Abstractions
              where T : class
         {
             // One enumerator serves every file, so each new file resumes at the row where the
-            // previous one stopped instead of starting the sequence again.
-            ExportExcelBuildInfo<T> exportExcelBuildInfo = new ExportExcelBuildInfo<T>() { Enumerator = datas.GetEnumerator() };
+            // previous one stopped instead of starting the sequence again. It is disposed when the
+            // export returns or fails.
+            using var enumerator = datas.GetEnumerator();
+            ExportExcelBuildInfo<T> exportExcelBuildInfo = new ExportExcelBuildInfo<T>() { Enumerator = enumerator };
 
             var workbook = new Workbook();
             // The default sheets are cleared so the workbook holds only the named sheet. The same
@@ -168,13 +170,14 @@ namespace Quantum.Framework.ImportExport.Abstractions
 
             if (excelFormat == ExcelFormat.Csv)
             {
-                // Values are written unquoted, in UTF-8 and separated by commas.
+                // Values are written in UTF-8 and separated by commas, quoted only where they hold a
+                // comma, quote or line break.
                 return new TxtSaveOptions(SaveFormat.CSV)
                 {
                     LightCellsDataProvider = dataProvider,
                     ClearData = true,
                     Encoding = Encoding.UTF8,
-                    QuoteType = TxtValueQuoteType.Never,
+                    QuoteType = TxtValueQuoteType.Minimum,
                     Separator = ',',
                 };
             }

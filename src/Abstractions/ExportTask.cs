@@ -145,11 +145,9 @@ namespace Quantum.Framework.ImportExport.Abstractions
         /// <returns></returns>
         public async Task<ExportTaskResult> GetExportTaskProgress(string taskId)
         {
-            // This reassigns the instance's task id, so the read and any later write use the given
-            // task's key. The method returns null once that key is missing or expired.
-            _taskId = taskId;
-
-            string taskResult = await _redisClient.StringGetAsync(_redisKey);
+            // This reads the given task's key and leaves the instance's own task id as it is. The
+            // method returns null once that key is missing or expired.
+            string taskResult = await _redisClient.StringGetAsync("ExportTask:" + taskId);
 
             if (string.IsNullOrEmpty(taskResult))
             {

@@ -235,13 +235,13 @@ namespace Quantum.Framework.ImportExport.Abstractions
                     // non-main group.
                     var mainSheet = sheetModelInfoList.First(x => x.IsMainSheet);
                     var itemSheet = sheetModelInfoList.First(x => !x.IsMainSheet);
-                    var mainSheetObj = ObjectAccessor.Create(rowObjectAccessor[mainSheet.SHEET_MODEL]);
+                    var mainSheetObj = errorItem.IsNullMain ? null : ObjectAccessor.Create(rowObjectAccessor[mainSheet.SHEET_MODEL]);
                     var itemSheetObj = rowObjectAccessor[itemSheet.SHEET_MODEL];
                     // A single (non-list) detail object is wrapped in a one-item list, so one loop
-                    // handles both shapes.
+                    // handles both shapes. A null list yields no rows, as in the unmerged branch.
                     var itemSheetObjList = (!itemSheet.IsList) ? (new List<object>() { itemSheetObj }) as IList : itemSheetObj as IList;
 
-                    foreach (var item in itemSheetObjList)
+                    foreach (var item in itemSheetObjList ?? new List<object>())
                     {
                         if (item != null)
                         {

@@ -181,10 +181,9 @@ namespace Quantum.Framework.ImportExport.Abstractions
         /// <returns></returns>
         public async Task<ImportTaskResult> GetImportTaskProgress(string taskId)
         {
-            // This replaces the stored id, so on an instance that has begun, later writes also go
-            // to this key.
-            _taskId = taskId;
-            var jsonString = await _redisClient.StringGetAsync(_redisKey);
+            // This reads the given task's key and leaves the instance's own task id as it is, so
+            // later writes still go to the task this instance began.
+            var jsonString = await _redisClient.StringGetAsync("ImportTask:" + taskId);
             if (string.IsNullOrEmpty(jsonString))
             {
                 return null;

@@ -47,8 +47,8 @@ namespace Quantum.Framework.ImportExport.Util
                 var task = Task.Run(async () =>
                 {
                     // Each item gets its own scope and work context, because parallel callbacks
-                    // must not share one context.
-                    var scope = workContext.CreateScopeWithWorkContextForNewTask();
+                    // must not share one context. The scope is disposed once the item is done.
+                    using var scope = workContext.CreateScopeWithWorkContextForNewTask();
                     try
                     {
                         //执行业务

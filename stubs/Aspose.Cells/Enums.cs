@@ -43,7 +43,9 @@ namespace Aspose.Cells
 
     public enum TxtValueQuoteType
     {
-        Never
+        Never,
+        /// <summary>Only values holding the separator, a quote or a line break are quoted.</summary>
+        Minimum
     }
 
     public enum VisibilityType

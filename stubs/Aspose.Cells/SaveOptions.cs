@@ -55,7 +55,7 @@ namespace Aspose.Cells
         }
     }
 
-    /// <summary>CSV: the first sheet, one line a row, values unquoted.</summary>
+    /// <summary>CSV: the first sheet, one line a row, values quoted as QuoteType says.</summary>
     public class TxtSaveOptions : SaveOptions
     {
         public TxtSaveOptions(SaveFormat saveFormat) : base(saveFormat)

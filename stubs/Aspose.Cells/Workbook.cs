@@ -153,7 +153,9 @@ namespace Aspose.Cells
                 var values = new string[maxColumn + 1];
                 foreach (var cell in rows[row])
                 {
-                    values[cell.Column] = cell.StringValue;
+                    var value = cell.StringValue;
+                    var quote = options.QuoteType == TxtValueQuoteType.Minimum && value.IndexOfAny(new[] { options.Separator, '"', '\r', '\n' }) >= 0;
+                    values[cell.Column] = quote ? "\"" + value.Replace("\"", "\"\"") + "\"" : value;
                 }
                 return string.Join(options.Separator, values);
             });

@@ -72,16 +72,41 @@ namespace Quantum.Framework.ImportExport.Tests
         }
 
         [Fact]
-        public async Task CsvHasATitleLineAndTheRowsAsText()
+        public async Task CsvHasATitleLineAndTheRowsAsTextQuotedWhereNeeded()
         {
-            var (file, _) = await Export(ExcelFormat.Csv, 100, Lines(2), false);
+            var rows = Lines(2);
+            rows[0].Warehouse = "North, \"dock\" 2";
+            var (file, _) = await Export(ExcelFormat.Csv, 100, rows, false);
 
             Assert.Equal(new[]
             {
                 "OrderNo,Status,Quantity,ShipDate,Price,Warehouse",
-                "SO-1,S,1,2026-03-01 08:30:00,1234.5,",
+                "SO-1,S,1,2026-03-01 08:30:00,1234.5,\"North, \"\"dock\"\" 2\"",
                 "SO-2,S,2,2026-03-02 08:30:00,1234.5,",
             }, File.ReadAllLines(file.TempFilePath));
+        }
+
+        [Fact]
+        public void FailedExportReleasesItsRows()
+        {
+            bool released = false;
+            IEnumerable<OrderLine> Rows()
+            {
+                try
+                {
+                    yield return Lines(1)[0];
+                }
+                finally
+                {
+                    released = true;
+                }
+            }
+            using var scope = Context.CreateScopeWithWorkContextForNewTask();
+            var option = new ExportExcelBuilderOption { SheetName = "Lines", FileName = "Lines", ExcelFormat = ExcelFormat.Xlsx };
+            var cells = new List<ExportCellInfo> { new ExportCellInfo { FieldName = "Missing", DisplayName = "Missing" } };
+
+            Assert.ThrowsAny<Exception>(() => scope.WorkContext.ServiceProvider.GetRequiredService<ExportExcelBuilder>().ExcelExport(option, Rows(), cells, (level, message) => { }));
+            Assert.True(released);
         }
 
         [Fact]

@@ -142,6 +142,20 @@ namespace Quantum.Framework.ImportExport.Tests
         }
 
         [Fact]
+        public void MergedErrorWorkbookTakesALineWithoutItsOrderAndAnOrderWithoutLines()
+        {
+            using var scope = TestHost.Services.CreateScope();
+            var orphan = new ImportItemResult<OrderImport>(new OrderImport { Lines = new List<OrderLine> { new OrderLine { OrderNo = "SO-9", Sku = "Z-1" } } }) { IsNullMain = true, Message = "无对应主数据" };
+            var noLines = new ImportItemResult<OrderImport>(new OrderImport { Order = new Order { OrderNo = "SO-3" } }) { Message = "refused" };
+
+            var file = scope.ServiceProvider.GetRequiredService<ImportExcelBuilder>().CreateErrorExcel(TestHost.Configs[1], new List<ImportItemResult<OrderImport>> { noLines, orphan });
+
+            using var errors = new Workbook(file.TempFilePath);
+            var cells = errors.Worksheets["Orders"].Cells;
+            Assert.Equal(new[] { "SO-9", "", "", "Z-1", "0", "", "", "无对应主数据" }, Enumerable.Range(0, 8).Select(x => cells[1, x].StringValue));
+        }
+
+        [Fact]
         public async Task UploadThatMatchesNoTemplateIsRefused()
         {
             var flagChanged = await FilledTemplate("orders", x => x.Worksheets["TemplateGuid"].Cells[1, 1].PutValue(true), new Dictionary<string, object[][]>());

@@ -36,6 +36,7 @@ namespace Quantum.Framework.ImportExport.Tests
             Assert.Equal(2, mostRunning);
             Assert.Equal(12, contexts.Distinct().Count());
             Assert.DoesNotContain(scope.WorkContext, contexts);
+            Assert.All(contexts, x => Assert.Throws<ObjectDisposedException>(() => x.ServiceProvider.GetService<ImportTask>()));
             Assert.Equal(new[] { 7 }, rows.Where(x => !x.IsSuccess).Select(x => x.Row));
             Assert.Equal("row 7 refused", rows[7].Ex.Message);
             Assert.Equal(12, (await task.GetImportTaskProgress(taskId)).ExecutedCount);

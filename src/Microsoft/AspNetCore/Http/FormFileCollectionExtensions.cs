@@ -38,7 +38,7 @@ namespace Microsoft.AspNetCore.Http
 
             // The format check reads from this stream, so it has to be rewound before anything
             // else reads it.
-            var fileStream = formFile.OpenReadStream();
+            using var fileStream = formFile.OpenReadStream();
 
             //验证附件格式
             FileFormatInfo fileFromatInfo = FileFormatUtil.DetectFileFormat(fileStream);
