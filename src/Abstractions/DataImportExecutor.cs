@@ -88,21 +88,21 @@ namespace Quantum.Framework.ImportExport.Abstractions
             using (Aspose.Cells.Workbook workbook = new Aspose.Cells.Workbook(filePath))
             {
                 UdfImportConfigDTO config = null;
-                bool? Excel_IsMergeSheet = null;
+                bool? excelIsMergeSheet = null;
 
                 // In the marker sheet, A2 (row 1, column 0) holds the config id and B2 holds the
                 // merge-sheet flag.
-                var templageSheet = workbook.Worksheets["TemplateGuid"]; //获取工作表
-                if (templageSheet != null)
+                var templateSheet = workbook.Worksheets["TemplateGuid"]; //获取工作表
+                if (templateSheet != null)
                 {
-                    string configId = templageSheet.Cells[1, 0]?.StringValue;
-                    string excelmergeSheet = templageSheet.Cells[1, 1]?.StringValue;
+                    string configId = templateSheet.Cells[1, 0]?.StringValue;
+                    string excelMergeSheet = templateSheet.Cells[1, 1]?.StringValue;
 
                     // Convert.ToBoolean accepts only "true" or "false" here, so both are checked
                     // first. A blank id or any other flag text rejects the file.
-                    if (!string.IsNullOrWhiteSpace(configId) && ("true".Equals(excelmergeSheet, StringComparison.OrdinalIgnoreCase) || "false".Equals(excelmergeSheet, StringComparison.OrdinalIgnoreCase)))
+                    if (!string.IsNullOrWhiteSpace(configId) && ("true".Equals(excelMergeSheet, StringComparison.OrdinalIgnoreCase) || "false".Equals(excelMergeSheet, StringComparison.OrdinalIgnoreCase)))
                     {
-                        Excel_IsMergeSheet = Convert.ToBoolean(excelmergeSheet);
+                        excelIsMergeSheet = Convert.ToBoolean(excelMergeSheet);
                     }
                     else
                     {
@@ -186,9 +186,9 @@ namespace Quantum.Framework.ImportExport.Abstractions
 
                 // Only the marker-sheet path sets this flag. It rejects a downloaded file whose
                 // merge setting no longer matches the stored template.
-                if (Excel_IsMergeSheet != null)
+                if (excelIsMergeSheet != null)
                 {
-                    if (Excel_IsMergeSheet.Value != config.MetaImportConfig.IS_MERGE_SHEET)
+                    if (excelIsMergeSheet.Value != config.MetaImportConfig.IS_MERGE_SHEET)
                     {
                         throw _businessExceptionFactory.NewBusinessException("导入模板的合并页签属性已经发生变化，请下载最新的模板");
                     }

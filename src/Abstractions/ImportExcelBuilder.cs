@@ -63,7 +63,7 @@ namespace Quantum.Framework.ImportExport.Abstractions
             {
                 throw _businessExceptionFactory.NewBusinessException("未设置关键字段,请修改模板");
             }
-            var firstKeyFields = keyFields.First();
+            var firstKeyField = keyFields.First();
             // Keyed by SHEET_SEQ_NO, so sheets are created in ascending sequence order whatever
             // the field order is.
             var keyDict = new SortedDictionary<int, List<MetaImportFieldDTO>>();
@@ -77,7 +77,7 @@ namespace Quantum.Framework.ImportExport.Abstractions
                     // ahead of its own fields, so each detail sheet repeats the key columns. The
                     // clones are retagged with this sheet, and cloning keeps the original key
                     // field entries unchanged.
-                    if (item.SHEET_MODEL != firstKeyFields.SHEET_MODEL)
+                    if (item.SHEET_MODEL != firstKeyField.SHEET_MODEL)
                     {
                         IEnumerable<MetaImportFieldDTO> keyFieldSheets = keyFields.Select(x =>
                         {
@@ -97,7 +97,7 @@ namespace Quantum.Framework.ImportExport.Abstractions
             {
                 // TITLE_LINE and DATA_START_COLUMN are 1-based, while Cells indexes from 0. For
                 // example, TITLE_LINE 1 is row 0 and DATA_START_COLUMN 2 is column 1.
-                int temTitleLine = config.MetaImportConfig.TITLE_LINE - 1;
+                int titleLine = config.MetaImportConfig.TITLE_LINE - 1;
                 int temDataStatLine = config.MetaImportConfig.DATA_START_LINE;
                 int temDataStatColumn = config.MetaImportConfig.DATA_START_COLUMN - 1;
                 var fieldDTO = sheetItem.Value.FirstOrDefault();
@@ -124,13 +124,13 @@ namespace Quantum.Framework.ImportExport.Abstractions
                 var requiredStyle = styleFactory.CreateStyle();
                 requiredStyle.Copy(headerFieldStyle);
                 requiredStyle.Font.Color = Color.Red;
-                sheet.Cells.SetRowHeight(temTitleLine, 20);
+                sheet.Cells.SetRowHeight(titleLine, 20);
                 int index = temDataStatColumn;
                 // Only IS_IMPORT fields become columns, in list order, so cloned key fields come
                 // first on detail sheets.
                 foreach (var item in sheetItem.Value.Where(x => x.IS_IMPORT).ToList())
                 {
-                    var cell = sheet.Cells[temTitleLine, index];
+                    var cell = sheet.Cells[titleLine, index];
                     cell.PutValue(item.DISPLAY_NAME);
                     if (item.IS_REQUIRED)
                     {
@@ -147,24 +147,24 @@ namespace Quantum.Framework.ImportExport.Abstractions
 
                     if (!string.IsNullOrWhiteSpace(item.COLUMN_COMMENT))
                     {
-                        int commentIndex = sheet.Comments.Add(temTitleLine, index);
+                        int commentIndex = sheet.Comments.Add(titleLine, index);
                         sheet.Comments[commentIndex].Note = item.COLUMN_COMMENT;
                     }
-                    var temKeyValues = new List<string>(2);
+                    var markers = new List<string>(2);
                     if (item.IS_KEY_FIELD)
                     {
-                        temKeyValues.Add("关键字段");
+                        markers.Add("关键字段");
                     }
                     if (item.IS_REQUIRED)
                     {
-                        temKeyValues.Add("必填");
+                        markers.Add("必填");
                     }
-                    if (temKeyValues.Count > 0)
+                    if (markers.Count > 0)
                     {
                         // Markers go in the row just below the title. A field that is both key and
                         // required gets both markers joined by a comma inside one pair of
                         // parentheses.
-                        sheet.Cells[temTitleLine + 1, index].PutValue($"({string.Join(',', temKeyValues)})");
+                        sheet.Cells[titleLine + 1, index].PutValue($"({string.Join(',', markers)})");
                     }
                     index++;
                 }
@@ -245,7 +245,7 @@ namespace Quantum.Framework.ImportExport.Abstractions
                     {
                         if (item != null)
                         {
-                            ObjectAccessor temItemSheetObj = ObjectAccessor.Create(item);
+                            ObjectAccessor itemAccessor = ObjectAccessor.Create(item);
                             // Main-sheet values are written onto each detail item object itself,
                             // so every output row carries the main data. This is skipped when the
                             // row has no main part.
@@ -253,7 +253,7 @@ namespace Quantum.Framework.ImportExport.Abstractions
                             {
                                 foreach (var field in mainSheet.Fields)
                                 {
-                                    temItemSheetObj[field.Field.FIELD_NAME] = mainSheetObj[field.Field.FIELD_NAME];
+                                    itemAccessor[field.Field.FIELD_NAME] = mainSheetObj[field.Field.FIELD_NAME];
                                 }
                             }
 
@@ -264,7 +264,7 @@ namespace Quantum.Framework.ImportExport.Abstractions
                             // each detail item gets its own row.
                             foreach (MetaImportFieldDTO field in config.MetaImportFields.Where(x => x.IS_IMPORT))
                             {
-                                object fieldValue = temItemSheetObj[field.FIELD_NAME];
+                                object fieldValue = itemAccessor[field.FIELD_NAME];
                                 worksheet.Cells[itemSheet.CurrentRowIndex, index].Value = fieldValue;
                                 index++;
                             }
@@ -293,11 +293,11 @@ namespace Quantum.Framework.ImportExport.Abstractions
                             {
                                 if (item != null)
                                 {
-                                    ObjectAccessor temItemSheetObj = ObjectAccessor.Create(item);
+                                    ObjectAccessor itemAccessor = ObjectAccessor.Create(item);
                                     int index = config.MetaImportConfig.DATA_START_COLUMN - 1;
                                     foreach (var field in sheetModel.Fields)
                                     {
-                                        object fieldValue = temItemSheetObj[field.Field.FIELD_NAME];
+                                        object fieldValue = itemAccessor[field.Field.FIELD_NAME];
                                         worksheet.Cells[sheetModel.CurrentRowIndex, index].Value = fieldValue;
                                         index++;
                                     }

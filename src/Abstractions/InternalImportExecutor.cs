@@ -258,12 +258,12 @@ namespace Quantum.Framework.ImportExport.Abstractions
                             {
                                 if (f0 != null)
                                 {
-                                    SetCellVelueToObject(mainItemAccessor, f0, cellValue, errCellInfo);
+                                    SetCellValueToObject(mainItemAccessor, f0, cellValue, errCellInfo);
                                 }
 
                                 if (f1 != null)
                                 {
-                                    SetCellVelueToObject(detailItemAccessor, f1, cellValue, errCellInfo);
+                                    SetCellValueToObject(detailItemAccessor, f1, cellValue, errCellInfo);
                                 }
                             }
                         }
@@ -340,7 +340,7 @@ namespace Quantum.Framework.ImportExport.Abstractions
                                 }
                                 if (!string.IsNullOrWhiteSpace(cellValue))
                                 {
-                                    SetCellVelueToObject(itemAccessor, fInfo, cellValue, errCellInfo);
+                                    SetCellValueToObject(itemAccessor, fInfo, cellValue, errCellInfo);
                                 }
                             }
                         }
@@ -473,7 +473,7 @@ namespace Quantum.Framework.ImportExport.Abstractions
             }
         }
 
-        private void SetCellVelueToObject(
+        private void SetCellValueToObject(
             ObjectAccessor objectAccessor,
             FieldInfoTemp field,
             string cellValue,

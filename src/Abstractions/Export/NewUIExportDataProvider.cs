@@ -44,12 +44,12 @@ namespace Quantum.Framework.ImportExport.Abstractions.Export
                 {
                     // This default applies only to CSV. For xls/xlsx without a FormatString, the
                     // style's existing format is kept.
-                    string fomatString = "yyyy-MM-dd HH:mm:ss";
+                    string formatString = "yyyy-MM-dd HH:mm:ss";
                     if (!string.IsNullOrWhiteSpace(currentCellInfo.FormatString))
                     {
-                        fomatString = currentCellInfo.FormatString;
+                        formatString = currentCellInfo.FormatString;
                     }
-                    cell.PutValue(valueDateTime.ToString(fomatString));
+                    cell.PutValue(valueDateTime.ToString(formatString));
                 }
                 else
                 {

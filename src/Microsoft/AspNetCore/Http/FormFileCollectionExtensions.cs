@@ -41,13 +41,13 @@ namespace Microsoft.AspNetCore.Http
             using var fileStream = formFile.OpenReadStream();
 
             //验证附件格式
-            FileFormatInfo fileFromatInfo = FileFormatUtil.DetectFileFormat(fileStream);
+            FileFormatInfo fileFormatInfo = FileFormatUtil.DetectFileFormat(fileStream);
 
             // Only the binary Excel 97-2003 format and Xlsx pass; other spreadsheet formats that
             // Aspose.Cells detects are rejected.
             var fileFormats = new List<FileFormatType> { FileFormatType.Excel97To2003, FileFormatType.Xlsx };
 
-            if (!fileFormats.Contains(fileFromatInfo.FileFormatType))
+            if (!fileFormats.Contains(fileFormatInfo.FileFormatType))
             {
                 throw NewBusinessException(string.Format(C.R("文件类型必须是{0}或{1}"), "Xls", "Xlsx"));
             }
@@ -59,7 +59,7 @@ namespace Microsoft.AspNetCore.Http
             }
 
             //保存文件
-            string fileType = fileFromatInfo.FileFormatType == FileFormatType.Xlsx ? ".xlsx" : ".xls";
+            string fileType = fileFormatInfo.FileFormatType == FileFormatType.Xlsx ? ".xlsx" : ".xls";
             // The extension comes from the detected format, not from the uploaded name. A renamed
             // .xlsx file is still stored as .xlsx.
             var tempPath = FileHelper.GetRandomFullFilePath(fileType);
