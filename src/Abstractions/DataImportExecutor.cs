@@ -120,8 +120,8 @@ namespace Quantum.Framework.ImportExport.Abstractions
                 {
                     //开始进行比对
                     var configs = await _templateGetter.GetAuthorizedImportConfigs();
-                    var sheet1 = workbook.Worksheets.FirstOrDefault(); //获取工作表
-                    if (sheet1 == null)
+                    var firstSheet = workbook.Worksheets.FirstOrDefault(); //获取工作表
+                    if (firstSheet == null)
                     {
                         throw _businessExceptionFactory.NewBusinessException("Excel中缺少页签");
                     }
@@ -135,9 +135,9 @@ namespace Quantum.Framework.ImportExport.Abstractions
                             // With TITLE_LINE 1 and DATA_START_COLUMN 1, the scan reads row 0 from
                             // column 0. It stops at the first blank caption, so headers after a
                             // gap are ignored.
-                            for (int i = item.MetaImportConfig.DATA_START_COLUMN - 1; i <= sheet1.Cells.MaxDataColumn; i++)
+                            for (int i = item.MetaImportConfig.DATA_START_COLUMN - 1; i <= firstSheet.Cells.MaxDataColumn; i++)
                             {
-                                var caption = sheet1.Cells[item.MetaImportConfig.TITLE_LINE - 1, i].StringValue.Trim();
+                                var caption = firstSheet.Cells[item.MetaImportConfig.TITLE_LINE - 1, i].StringValue.Trim();
                                 if (System.String.IsNullOrWhiteSpace(caption))
                                 {
                                     break;

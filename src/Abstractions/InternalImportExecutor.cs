@@ -91,13 +91,13 @@ namespace Quantum.Framework.ImportExport.Abstractions
                     // Returns the stored path that replaces the temp file. The original temp path
                     // is not valid after this call.
                     var filePath = _fileService.SaveAndDeleteFile(tempFileResult.TempFilePath);
-                    var tempFileInfo2 = new TempFileInfo
+                    var errorFileInfo = new TempFileInfo
                     {
                         MIME = tempFileResult.MIME,
                         OriginalFileName = tempFileResult.OriginalFileName,
                         TempFilePath = filePath,
                     };
-                    await _importTask.SetCompleted(false, tempFileInfo2);
+                    await _importTask.SetCompleted(false, errorFileInfo);
                 }
                 else
                 {
@@ -125,7 +125,7 @@ namespace Quantum.Framework.ImportExport.Abstractions
         private List<ImportItemResult<T>> GetDataByConfig<T>(UdfImportConfigDTO config, Workbook workbook)
               where T : class, new()
         {
-            var t1 = typeof(T);
+            var rootType = typeof(T);
             var dataList = new Dictionary<string, IList>();
             var keyFields = config.MetaImportFields.Where(x => x.IS_KEY_FIELD == true).OrderBy(x => x.SORT_ID).ToList();
             if (keyFields.Count == 0)
@@ -146,7 +146,7 @@ namespace Quantum.Framework.ImportExport.Abstractions
             var modelPropertyInfos = new Dictionary<string, PropertyInfo>();
             foreach (var sheetModel in allSheetModels)
             {
-                var modelPropertyInfo = t1.GetProperty(sheetModel);
+                var modelPropertyInfo = rootType.GetProperty(sheetModel);
                 if (modelPropertyInfo == null)
                 {
                     // With exactly one sheet model that is not a property of T, each row item is
@@ -158,7 +158,7 @@ namespace Quantum.Framework.ImportExport.Abstractions
                         isSingleSheetData = true;
                         break;
                     }
-                    throw _businessExceptionFactory.NewBusinessException($"类{t1.Name}中不存在{sheetModel}属性,请检测初始化的模板");
+                    throw _businessExceptionFactory.NewBusinessException($"类{rootType.Name}中不存在{sheetModel}属性,请检测初始化的模板");
                 }
                 modelPropertyInfos.Add(sheetModel, modelPropertyInfo);
             }
@@ -200,20 +200,20 @@ namespace Quantum.Framework.ImportExport.Abstractions
                     {
                         break;
                     }
-                    var f0 = mainSheetInfo.Fields.FirstOrDefault(x => x.DISPLAY_NAME == cName);
-                    if (f0 != null)
+                    var mainField = mainSheetInfo.Fields.FirstOrDefault(x => x.DISPLAY_NAME == cName);
+                    if (mainField != null)
                     {
                         // ColumnIndex is written onto the shared field object so the row loop can
                         // match cells by position.
-                        f0.ColumnIndex = cIdx;
-                        mainFieldInfos.Add(f0);
+                        mainField.ColumnIndex = cIdx;
+                        mainFieldInfos.Add(mainField);
                     }
 
-                    var f1 = detailSheetInfo.Fields.FirstOrDefault(x => x.DISPLAY_NAME == cName);
-                    if (f1 != null)
+                    var detailField = detailSheetInfo.Fields.FirstOrDefault(x => x.DISPLAY_NAME == cName);
+                    if (detailField != null)
                     {
-                        f1.ColumnIndex = cIdx;
-                        detailFieldInfos.Add(f1);
+                        detailField.ColumnIndex = cIdx;
+                        detailFieldInfos.Add(detailField);
                     }
                 }
 
@@ -228,16 +228,16 @@ namespace Quantum.Framework.ImportExport.Abstractions
                     var detailItemAccessor = ObjectAccessor.Create(detailItem);
                     for (var cIdx = dataStartColumn; cIdx <= maxDataColumnIdx; cIdx++)
                     {
-                        var f0 = mainFieldInfos.FirstOrDefault(x => x.ColumnIndex == cIdx);
-                        var f1 = detailFieldInfos.FirstOrDefault(x => x.ColumnIndex == cIdx);
-                        if (f0 != null || f1 != null)
+                        var mainField = mainFieldInfos.FirstOrDefault(x => x.ColumnIndex == cIdx);
+                        var detailField = detailFieldInfos.FirstOrDefault(x => x.ColumnIndex == cIdx);
+                        if (mainField != null || detailField != null)
                         {
-                            var errCellInfo = (sheetName: mainSheetKeyField.SHEET_NAME, idx: ridx + 1, column: f0?.DISPLAY_NAME ?? f1.DISPLAY_NAME);
+                            var errCellInfo = (sheetName: mainSheetKeyField.SHEET_NAME, idx: ridx + 1, column: mainField?.DISPLAY_NAME ?? detailField.DISPLAY_NAME);
                             var cellValue = sheet.Cells[ridx, cIdx].StringValue.Trim();
                             // Required is checked before defaults apply, so a required field with
                             // a default still rejects a blank cell.
                             if (string.IsNullOrWhiteSpace(cellValue) &&
-                                ((f0 != null && f0.Field.IS_REQUIRED == true) || (f1 != null && f1.Field.IS_REQUIRED == true)))
+                                ((mainField != null && mainField.Field.IS_REQUIRED == true) || (detailField != null && detailField.Field.IS_REQUIRED == true)))
                             {
                                 throw _businessExceptionFactory.NewBusinessException($"工作表{errCellInfo.sheetName}第{errCellInfo.idx}行{errCellInfo.column}字段的值不能为空");
                             }
@@ -245,25 +245,25 @@ namespace Quantum.Framework.ImportExport.Abstractions
                             {
                                 // When a column maps to both models, the main field's default
                                 // takes precedence for both.
-                                if (f0 != null && !string.IsNullOrWhiteSpace(f0.Field.DEFAULT_VALUE))
+                                if (mainField != null && !string.IsNullOrWhiteSpace(mainField.Field.DEFAULT_VALUE))
                                 {
-                                    cellValue = f0.Field.DEFAULT_VALUE.Trim();
+                                    cellValue = mainField.Field.DEFAULT_VALUE.Trim();
                                 }
-                                else if (f1 != null && !string.IsNullOrWhiteSpace(f1.Field.DEFAULT_VALUE))
+                                else if (detailField != null && !string.IsNullOrWhiteSpace(detailField.Field.DEFAULT_VALUE))
                                 {
-                                    cellValue = f1.Field.DEFAULT_VALUE.Trim();
+                                    cellValue = detailField.Field.DEFAULT_VALUE.Trim();
                                 }
                             }
                             if (!string.IsNullOrWhiteSpace(cellValue))
                             {
-                                if (f0 != null)
+                                if (mainField != null)
                                 {
-                                    SetCellValueToObject(mainItemAccessor, f0, cellValue, errCellInfo);
+                                    SetCellValueToObject(mainItemAccessor, mainField, cellValue, errCellInfo);
                                 }
 
-                                if (f1 != null)
+                                if (detailField != null)
                                 {
-                                    SetCellValueToObject(detailItemAccessor, f1, cellValue, errCellInfo);
+                                    SetCellValueToObject(detailItemAccessor, detailField, cellValue, errCellInfo);
                                 }
                             }
                         }
@@ -413,18 +413,18 @@ namespace Quantum.Framework.ImportExport.Abstractions
                         importItem.Message = C.R("无对应主数据");
                         errItemResults.Add(importItem);
                     }
-                    var accessor2 = ObjectAccessor.Create(mItem);
-                    var value = accessor2[sheetModelData.Key];
+                    var rootAccessor = ObjectAccessor.Create(mItem);
+                    var value = rootAccessor[sheetModelData.Key];
                     if (value == null)
                     {
                         if (isList)
                         {
                             value = sheetModelPropertyInfo.PropertyType.CreateInstanceWithCachedExpression();
-                            accessor2[sheetModelData.Key] = value;
+                            rootAccessor[sheetModelData.Key] = value;
                         }
                         else
                         {
-                            accessor2[sheetModelData.Key] = item;
+                            rootAccessor[sheetModelData.Key] = item;
                         }
                     }
                     if (isList)
