@@ -64,13 +64,7 @@ namespace Quantum.Framework.ImportExport.Abstractions
                 stopwatch.Restart();
                 saveCount++;
 
-                string fileName;
-                string tempFilePath;
-
-
-                (SaveFormat saveFormat, string filename, string filePath) = ImportExcelBuilder.GetTempExcel(builderOption.ExcelFormat);
-                fileName = filename;
-                tempFilePath = filePath;
+                (SaveFormat saveFormat, string fileName, string tempFilePath) = ImportExcelBuilder.GetTempExcel(builderOption.ExcelFormat);
 
                 log(LogLevel.Information, $"第{saveCount}个文件开始创建，{tempFilePath}");
 

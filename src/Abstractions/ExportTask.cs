@@ -98,7 +98,7 @@ namespace Quantum.Framework.ImportExport.Abstractions
         }
         public async Task SetError(Exception ex)
         {
-            _exportTaskResult.Msg = $"{"导出异常"}：{ex.Message}";
+            _exportTaskResult.Msg = $"导出异常：{ex.Message}";
             _exportTaskResult.Status = ExportProcessStatus.Error;
             _exportTaskResult.Progress = 1;
             _exportTaskResult.IsSuccess = false;
@@ -129,7 +129,7 @@ namespace Quantum.Framework.ImportExport.Abstractions
             {
                 _exportTaskResult.ExecutedCount += count;
                 // For example, 500 of 1000 rows gives 0.5 × 0.95 + 0.05 = 0.525.
-                _exportTaskResult.Progress = (double)_exportTaskResult.ExecutedCount / (double)_exportTaskResult.TotalCount * 0.95;
+                _exportTaskResult.Progress = (double)_exportTaskResult.ExecutedCount / _exportTaskResult.TotalCount * 0.95;
                 _exportTaskResult.Progress += 0.05;
 
                 SetProgress(_exportTaskResult).Wait();

@@ -98,8 +98,6 @@ namespace Quantum.Framework.ImportExport.Abstractions
                 // TITLE_LINE and DATA_START_COLUMN are 1-based, while Cells indexes from 0. For
                 // example, TITLE_LINE 1 is row 0 and DATA_START_COLUMN 2 is column 1.
                 int titleLine = config.MetaImportConfig.TITLE_LINE - 1;
-                int temDataStatLine = config.MetaImportConfig.DATA_START_LINE;
-                int temDataStatColumn = config.MetaImportConfig.DATA_START_COLUMN - 1;
                 var fieldDTO = sheetItem.Value.FirstOrDefault();
                 var sheet = workbook.Worksheets.Add(fieldDTO.SHEET_NAME);
 
@@ -125,7 +123,7 @@ namespace Quantum.Framework.ImportExport.Abstractions
                 requiredStyle.Copy(headerFieldStyle);
                 requiredStyle.Font.Color = Color.Red;
                 sheet.Cells.SetRowHeight(titleLine, 20);
-                int index = temDataStatColumn;
+                int index = config.MetaImportConfig.DATA_START_COLUMN - 1;
                 // Only IS_IMPORT fields become columns, in list order, so cloned key fields come
                 // first on detail sheets.
                 foreach (var item in sheetItem.Value.Where(x => x.IS_IMPORT).ToList())

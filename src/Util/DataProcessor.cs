@@ -52,7 +52,7 @@ namespace Quantum.Framework.ImportExport.Util
                     try
                     {
                         //执行业务
-                        await saveCallback((IWorkContext)scope.WorkContext, item);
+                        await saveCallback(scope.WorkContext, item);
                         // A failing item never stops the run. Its exception is stored on the item,
                         // and the caller has to check IsSuccess and Ex.
                         item.IsSuccess = true;
